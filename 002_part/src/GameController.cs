@@ -689,4 +689,17 @@ public class GameController : MonoBehaviour {
 		tips [num].SetActive (false);
 		tips [num - 1].SetActive (true);
 	}
+
+	//Closes the manual for good and shows the difficulty panel
+	public void CloseManual () {
+		ObscuredPrefs.SetBool ("Manual", false);
+		manual.SetActive (false);
+		difficulty.SetActive (true);
+	}
+
+	//The music toggle's handler: the toggle shows music on, the stored flag is the mute state
+	public void SetMusic () {
+		music.mute = !isOn.isOn;
+		ObscuredPrefs.SetBool ("Music", music.mute);
+	}
 }
