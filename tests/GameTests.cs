@@ -165,12 +165,16 @@ public class GameTests : IDisposable {
 	public void EmptyLanesGetANewVehicleEachInterval () {
 		Ready ();
 		Drag ("Red", new [] { 1, 1 }, 4, 1, 3, 1, 4);
-		Run ("wait 2.5");
-		Assert.Equal (56, Vehicles ().Length);
-		foreach (GameObject lane in game.lanes) {
-			bool waiting = Vehicles ().Any (v => v.transform.parent == lane.transform && v.transform.position.y > 8.9f);
-			Assert.Equal (!waiting, lane.GetComponent<TrafficLaneAI> ().isEmpty);
+		TrafficLaneAI lane = game.lanes [1].GetComponent<TrafficLaneAI> ();
+		foreach (GameObject other in game.lanes.Where (l => l != lane.gameObject)) {
+			other.GetComponent<TrafficLaneAI> ().isEmpty = false;
 		}
+		Run ("wait 1.5");
+		Assert.Equal (lane.transform, At (1, 10).transform.parent);
+		Assert.True (lane.isEmpty);
+		Run ("wait 1");
+		Assert.Equal (lane.transform, At (1, 11).transform.parent);
+		Assert.False (lane.isEmpty);
 	}
 
 	[Fact]
