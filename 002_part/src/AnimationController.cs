@@ -38,7 +38,6 @@ public class AnimationController : MonoBehaviour {
 		startWait = 1.0f;
 
 		timeInterval = 100.0f;
-		StartCoroutine (InstantiateVehicle ());
 	}
 
 	// Update is called once per frame
