@@ -266,7 +266,7 @@ namespace UnityEngine {
 	}
 
 	// The Android bridge: each call is written to log as "class.method(args)".
-	public class AndroidJavaObject {
+	public class AndroidJavaObject : IDisposable {
 		public static List<string> log = new List<string> ();
 		protected string className;
 
@@ -281,6 +281,10 @@ namespace UnityEngine {
 
 		public override string ToString () {
 			return className;
+		}
+
+		// The stand-in holds no Java reference, so there is nothing to release.
+		public void Dispose () {
 		}
 	}
 

@@ -177,10 +177,10 @@ public class GameController : MonoBehaviour {
 
 		if (Input.GetKeyUp (KeyCode.Escape)) {
 			if (Application.platform == RuntimePlatform.Android) {
-				AndroidJavaObject objActivity = new AndroidJavaClass ("com.unity3d.player.UnityPlayer")
-					                                .GetStatic<AndroidJavaObject> ("currentActivity");
-				
-				objActivity.Call<bool> ("moveTaskToBack", true);
+				using (AndroidJavaClass objPlayer = new AndroidJavaClass ("com.unity3d.player.UnityPlayer"))
+				using (AndroidJavaObject objActivity = objPlayer.GetStatic<AndroidJavaObject> ("currentActivity")) {
+					objActivity.Call<bool> ("moveTaskToBack", true);
+				}
 			} else {
 				Application.Quit ();
 			}
