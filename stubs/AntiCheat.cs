@@ -1,6 +1,7 @@
 // Replacement for the anti-cheat library (CodeStage.AntiCheat), written from the game's calls: values kept
-// XOR-ed with a key, and prefs that persist in one file with a checksum on each entry. The detectors only
-// keep their callback: detecting speed hacks, injection or memory cheats is not rebuilt here.
+// XOR-ed with a key, and prefs that persist in one file with a checksum on each entry. Detecting speed
+// hacks, injection or memory cheats is not rebuilt here; the speed-hack detector keeps its callback for a
+// host to fire.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -93,10 +94,8 @@ namespace CodeStage.AntiCheat.ObscuredTypes {
 namespace CodeStage.AntiCheat.Detectors {
 
 	public static class ObscuredCheatingDetector {
-		public static Action callback;
 
 		public static void StartDetection (Action onDetection) {
-			callback = onDetection;
 		}
 	}
 
@@ -109,10 +108,8 @@ namespace CodeStage.AntiCheat.Detectors {
 	}
 
 	public static class InjectionDetector {
-		public static Action callback;
 
 		public static void StartDetection (Action onDetection) {
-			callback = onDetection;
 		}
 	}
 }
