@@ -62,8 +62,6 @@ public class AnimationController : MonoBehaviour {
 		
 		yield return new WaitForSeconds (startWait);
 
-		int i = 1;
-
 		while (isReady) {
 
 			int numLane = Random.Range (0, listLanes.Count);
@@ -96,14 +94,11 @@ public class AnimationController : MonoBehaviour {
 					for (int j = 0; j < lanes.Length; j++) {
 						listLanes.Add (j);
 					}
-					i = 1;
 					yield return new WaitForSeconds (0.001f);
 					continue;
 				}
 
-				i = i + 1;
 				listLanes.RemoveAt (numLane);
-				listLanes.RemoveAll (item => false);
 				yield return new WaitForSeconds (0.001f);
 
 				continue;
@@ -113,7 +108,6 @@ public class AnimationController : MonoBehaviour {
 			for (int j = 0; j < lanes.Length; j++) {
 				listLanes.Add (j);
 			}
-			i = 1;
 			//Sets the wait time
 			yield return new WaitForSeconds (this.timeInterval / 100.0f);
 		}

@@ -347,7 +347,6 @@ public class GameController : MonoBehaviour {
 					if (valuesVoiceText [level, 2] <= highFive && highFive < valuesVoiceText [level, 3]) {
 						GameObject voice = Instantiate (voices [2], readyAnim.transform.position, 
 							                   Quaternion.identity) as GameObject;
-						RectTransform voiceTransform = voice.GetComponent<RectTransform> ();
 						voice.transform.SetParent (pointsCanvas.transform);
 						Destroy (voice, 2.0f);
 					}
@@ -451,8 +450,6 @@ public class GameController : MonoBehaviour {
 
 		yield return new WaitForSeconds (startWait);
 
-		int i = 1;
-
 		while (isReady) {
 			// Game over is checked once per spawn attempt, before the lane is chosen.
 			CheckGameOver ();
@@ -486,14 +483,11 @@ public class GameController : MonoBehaviour {
 					for (int j = 0; j < lanes.Length; j++) {
 						listLanes.Add (j);
 					}
-					i = 1;
 					yield return new WaitForSeconds (0.001f);
 					continue;
 				}
 
-				i = i + 1;
 				listLanes.RemoveAt (numLane);
-				listLanes.RemoveAll (item => false);
 				yield return new WaitForSeconds (0.001f);
 
 				continue;
@@ -503,7 +497,6 @@ public class GameController : MonoBehaviour {
 			for (int j = 0; j < lanes.Length; j++) {
 				listLanes.Add (j);
 			}
-			i = 1;
 			// timeInterval is in hundredths of a second: 100 gives a one-second wait.
 			yield return new WaitForSeconds (this.timeInterval / 100.0f);
 		}
