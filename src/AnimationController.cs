@@ -75,8 +75,7 @@ public class AnimationController : MonoBehaviour {
 				int numVehicle = Random.Range (0, 11);
 
 				GameObject vehicle = Instantiate (vehicles [numVehicle], 
-					                     lanes [listLanes [numLane]].transform.position, Quaternion.identity) 
-					                     as GameObject;
+					                     lanes [listLanes [numLane]].transform.position, Quaternion.identity);
 				
 				//Place the vehicle inside the lane
 				vehicle.transform.parent = lanes [listLanes [numLane]].transform;

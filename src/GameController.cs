@@ -236,7 +236,7 @@ public class GameController : MonoBehaviour {
 				listVehicleByName.Add (hitVehicle.transform.name);
 				listVehicles.Add (hitVehicle);
 				GameObject highlight = Instantiate (highlightVehicle, hitVehicle.transform.position, 
-					                       Quaternion.identity) as GameObject;
+					                       Quaternion.identity);
 				highlight.transform.parent = hitVehicle.transform;
 			}
 
@@ -253,7 +253,7 @@ public class GameController : MonoBehaviour {
 					listVehicleByName.Add (hitVehicle.transform.name);
 					listVehicles.Add (hitVehicle);
 					GameObject highlight = Instantiate (highlightVehicle, hitVehicle.transform.position, 
-						                       Quaternion.identity) as GameObject;
+						                       Quaternion.identity);
 					highlight.transform.parent = hitVehicle.transform;
 				}
 			}
@@ -318,7 +318,7 @@ public class GameController : MonoBehaviour {
 						updateCapacity = nextVC;
 						countVehicles = countVehicles - 1;
 						vorText.text = "" + countPassengers + " : " + countVehicles;
-						vehicleOccupancyRate = ((float)countPassengers / (float)countVehicles);
+						vehicleOccupancyRate = ((float)countPassengers / countVehicles);
 					}
 				}
 
@@ -334,37 +334,37 @@ public class GameController : MonoBehaviour {
 					}
 					if (valuesVoiceText [level, 0] <= highFive && highFive < valuesVoiceText [level, 1]) {
 						GameObject voice = Instantiate (voices [0], readyAnim.transform.position, 
-							                   Quaternion.identity) as GameObject;
+							                   Quaternion.identity);
 						voice.transform.SetParent (pointsCanvas.transform);
 						Destroy (voice, 2.0f);
 					}
 					if (valuesVoiceText [level, 1] <= highFive && highFive < valuesVoiceText [level, 2]) {
 						GameObject voice = Instantiate (voices [1], readyAnim.transform.position, 
-							                   Quaternion.identity) as GameObject;
+							                   Quaternion.identity);
 						voice.transform.SetParent (pointsCanvas.transform);
 						Destroy (voice, 2.0f);
 					}
 					if (valuesVoiceText [level, 2] <= highFive && highFive < valuesVoiceText [level, 3]) {
 						GameObject voice = Instantiate (voices [2], readyAnim.transform.position, 
-							                   Quaternion.identity) as GameObject;
+							                   Quaternion.identity);
 						voice.transform.SetParent (pointsCanvas.transform);
 						Destroy (voice, 2.0f);
 					}
 					if (valuesVoiceText [level, 3] <= highFive && highFive < valuesVoiceText [level, 4]) {
 						GameObject voice = Instantiate (voices [3], readyAnim.transform.position, 
-							                   Quaternion.identity) as GameObject;
+							                   Quaternion.identity);
 						voice.transform.SetParent (pointsCanvas.transform);
 						Destroy (voice, 2.0f);
 					}
 					if (valuesVoiceText [level, 4] <= highFive && highFive < valuesVoiceText [level, 5]) {
 						GameObject voice = Instantiate (voices [4], readyAnim.transform.position, 
-							                   Quaternion.identity) as GameObject;
+							                   Quaternion.identity);
 						voice.transform.SetParent (pointsCanvas.transform);
 						Destroy (voice, 2.0f);
 					}
 					if (valuesVoiceText [level, 5] <= highFive) {
 						GameObject voice = Instantiate (voices [5], readyAnim.transform.position, 
-							                   Quaternion.identity) as GameObject;
+							                   Quaternion.identity);
 						voice.transform.SetParent (pointsCanvas.transform);
 						Destroy (voice, 2.0f);
 					}
@@ -425,7 +425,7 @@ public class GameController : MonoBehaviour {
 
 				int numVehicle = Random.Range (0, 11);
 				GameObject vehicle = Instantiate (vehicles [numVehicle], 
-					                     new Vector3 (x, y, 0), Quaternion.identity) as GameObject;
+					                     new Vector3 (x, y, 0), Quaternion.identity);
 				vehicle.name = "#" + iVehicleInstance + "_" + vehicle.name;
 				list.Add (vehicle);
 
@@ -440,7 +440,7 @@ public class GameController : MonoBehaviour {
 	private void CreateVehicle (GameObject lane) {
 
 		int numVehicle = Random.Range (0, 11);
-		GameObject vehicle = Instantiate (vehicles [numVehicle], lane.transform.position, Quaternion.identity) as GameObject;
+		GameObject vehicle = Instantiate (vehicles [numVehicle], lane.transform.position, Quaternion.identity);
 		vehicle.transform.parent = lane.transform;
 		vehicle.name = "#" + iVehicleInstance + "_" + vehicle.name;
 		iVehicleInstance = iVehicleInstance + 1;
@@ -464,8 +464,7 @@ public class GameController : MonoBehaviour {
 				int numVehicle = Random.Range (0, 11);
 
 				GameObject vehicle = Instantiate (vehicles [numVehicle], 
-					                     lanes [listLanes [numLane]].transform.position, Quaternion.identity) 
-					                     as GameObject;
+					                     lanes [listLanes [numLane]].transform.position, Quaternion.identity);
 
 				//Place the vehicle inside the lane
 				vehicle.transform.parent = lanes [listLanes [numLane]].transform;
@@ -505,7 +504,7 @@ public class GameController : MonoBehaviour {
 	//Produce the animation of the points earned at the moment
 	public void AnimPoints (float floatingPoints) {
 
-		GameObject points = Instantiate (pointsText) as GameObject;
+		GameObject points = Instantiate (pointsText);
 		RectTransform pointsTransform = points.GetComponent<RectTransform> ();
 		points.transform.SetParent (pointsCanvas.transform);
 		Vector2 viewportPos = Camera.main.WorldToViewportPoint (updateCapacity.transform.position);
@@ -521,7 +520,7 @@ public class GameController : MonoBehaviour {
 
 	public void AnimMultiplier () {
 
-		GameObject points = Instantiate (animMultiplierTxt) as GameObject;
+		GameObject points = Instantiate (animMultiplierTxt);
 		RectTransform pointsTransform = points.GetComponent<RectTransform> ();
 		points.transform.SetParent (pointsCanvas.transform);
 		Vector2 viewportPos = Camera.main.WorldToViewportPoint (updateCapacity.transform.position);
@@ -548,7 +547,7 @@ public class GameController : MonoBehaviour {
 			countPassengers = countPassengers + 1;
 			countVehicles = countVehicles + 1;
 			vehicleOccupancyRate = 
-				((float)countPassengers / (float)countVehicles);
+				((float)countPassengers / countVehicles);
 			// Shows the passengers-per-vehicle ratio to two decimals, e.g. 7 / 3 shows 2.33.
 			vorText.text = "" + Mathf.Round (vehicleOccupancyRate * 100) / 100;
 			UpdateLevel ();
@@ -561,7 +560,7 @@ public class GameController : MonoBehaviour {
 			numVehicles--;
 			vorText.text = "" + countPassengers + " : " + countVehicles;
 			vehicleOccupancyRate = 
-				((float)countPassengers / (float)countVehicles);
+				((float)countPassengers / countVehicles);
 		}
 	}
 
@@ -625,7 +624,7 @@ public class GameController : MonoBehaviour {
 
 					bonusAnim.GetComponent<Text> ().text = "x" + score;
 					Invoke ("BonusPoints", 1.0f);
-					ScoreManager.score = (Mathf.Round ((float)ScoreManager.score * (score + 1.0f)));
+					ScoreManager.score = (Mathf.Round (ScoreManager.score * (score + 1.0f)));
 					Invoke ("UpdateScore", 2.0f);
 					// Delays the new-highscore animation past the bonus animation.
 					time = time + 1.0f;
