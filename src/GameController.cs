@@ -43,7 +43,7 @@ public class GameController : MonoBehaviour {
 	private string checkVehicleByColor;
 	private List<string> listVehicleByName;
 	public List<RaycastHit2D> listVehicles;
-	GameObject [] selectedVehicles;
+	GameObject [] highlighters;
 	public GameObject highlightVehicle;
 	public int countPassengers;
 	public int countVehicles;
@@ -395,11 +395,11 @@ public class GameController : MonoBehaviour {
 			}
 
 			//Find objects that have the Highlighter tag and destroy them
-			selectedVehicles = GameObject.FindGameObjectsWithTag ("Highlighter");
+			highlighters = GameObject.FindGameObjectsWithTag ("Highlighter");
 
 			//Destroying these objects 
-			foreach (GameObject Sv in selectedVehicles) {
-				Destroy (Sv.transform.gameObject);
+			foreach (GameObject highlighter in highlighters) {
+				Destroy (highlighter);
 			}
 
 			// The selection is always cleared on release, even when nothing merged.
